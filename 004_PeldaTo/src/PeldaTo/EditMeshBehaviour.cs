@@ -1,0 +1,12 @@
+/*
+ * Empty abstract edit-mode base class that derives from EditorBehaviour.
+ */
+using UnityEngine;
+
+namespace PeldaTo
+{
+    [ExecuteInEditMode]
+    public abstract class EditMeshBehaviour : EditorBehaviour 
+    {
+    }
+}

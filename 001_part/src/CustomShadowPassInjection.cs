@@ -45,8 +45,8 @@ public class ShadowRendererInjection : MonoBehaviour
         // The pass can be added to the shadow drawing command buffer.
         if (!_sample) return;
 
-        // The renderer's shared material is drawn using pass index _shadowPass of its shader.
-        cmd.DrawRenderer(_sample, _sample.sharedMaterial, _shadowPass);
+        // The renderer's shared material is drawn (submesh 0) using pass index _shadowPass of its shader.
+        cmd.DrawRenderer(_sample, _sample.sharedMaterial, 0, _shadowPass);
     }
 
 }

@@ -17,13 +17,15 @@ namespace PelvaLix.Points
         /// checks it for zero.
         /// </summary>
         nint m_ptr;
+        // Kept alive here, as the engine keeps calling it after registration.
+        static readonly NativeAPI.RaceXDS_LogCallback s_logCallback = LogCallback;
         public RaceXDS()
         {
 
             m_ptr = NativeAPI.GetRaceXDS();
             // Registered right after the handle is obtained, so messages the engine logs during
             // later calls reach LogCallback.
-            NativeAPI.RaceXDS_SetLogCallback(m_ptr, LogCallback);
+            NativeAPI.RaceXDS_SetLogCallback(m_ptr, s_logCallback);
         }
 
         public void Reset()

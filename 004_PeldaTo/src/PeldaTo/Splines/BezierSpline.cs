@@ -220,11 +220,17 @@ namespace PeldaTo.Splines
       
       // A one-element array carries the position back from the job.
       var result = new NativeArray<float3>(1, Allocator.TempJob);
+      // The job reads one length per segment, taken here from the cumulative table.
+      var segmentLengths = new NativeArray<float>(m_segmentCount, Allocator.TempJob);
+      for (var i = 0; i < m_segmentCount; i++)
+      {
+        segmentLengths[i] = m_lengths[(i + 1) * m_lengthSubdivision] - m_lengths[i * m_lengthSubdivision];
+      }
       {
         IndividualSplineSampler job = new IndividualSplineSampler 
         {
           segments = m_segments,
-          lenghts = m_lengths,
+          lenghts = segmentLengths,
           distance = distance,
           result = result,
         };
@@ -236,6 +242,7 @@ namespace PeldaTo.Splines
       }
 
       result.Dispose();
+      segmentLengths.Dispose();
     }
 
     public JobHandle Sample(NativeArray<float> distances, NativeArray<float3> positionSamples, NativeArray<float3> tangentSamples, NativeArray<float3> normalSamples, JobHandle inputDeps = default)

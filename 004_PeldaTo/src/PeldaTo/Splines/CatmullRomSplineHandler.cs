@@ -73,6 +73,13 @@ namespace PeldaTo.Splines
       {
         return;
       }
+
+      var samples = new List<float3>();
+      Sample(step, samples);
+      foreach (var sample in samples)
+      {
+        sampleList.Add(sample);
+      }
     }
 
     public void Sample(float step, List<float3> samples)

@@ -47,7 +47,6 @@ namespace UnityEngine
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => m_IK[goal] = GetIK(goal) with { position = goalPosition };
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => m_IK[goal] = GetIK(goal) with { rotation = goalRotation };
         public Vector3 GetIKPosition(AvatarIKGoal goal) => GetIK(goal).position;
-        public Quaternion GetIKRotation(AvatarIKGoal goal) => GetIK(goal).rotation;
         public float GetIKPositionWeight(AvatarIKGoal goal) => GetIK(goal).positionWeight;
 
         private (Vector3 position, Quaternion rotation, float positionWeight, float rotationWeight) GetIK(AvatarIKGoal goal) =>

@@ -25,7 +25,6 @@ namespace UnityEngine
         public float magnitude => MathF.Sqrt(Dot(this, this));
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-        public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -77,9 +76,7 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward, Vector3 up)
         {
             forward = forward.normalized;
-            var right = Vector3.Cross(up, forward).normalized;
-            up = Vector3.Cross(forward, right);
-            var q = math.FromBasis(new float3(right.x, right.y, right.z), new float3(up.x, up.y, up.z), new float3(forward.x, forward.y, forward.z));
+            var q = quaternion.LookRotation(new float3(forward.x, forward.y, forward.z), new float3(up.x, up.y, up.z)).value;
             return new Quaternion(q.x, q.y, q.z, q.w);
         }
 

@@ -38,7 +38,6 @@ namespace Unity.Mathematics
         public float x, y, z, w;
         public float4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public float4(float3 xyz, float w) : this(xyz.x, xyz.y, xyz.z, w) { }
-        public float3 xyz => new float3(x, y, z);
         public override string ToString() => $"float4({x}f, {y}f, {z}f, {w}f)";
     }
 

@@ -35,12 +35,6 @@ namespace UnityEngine
             m_Colors = new Dictionary<int, Color>(source.m_Colors);
         }
 
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
         public void SetColor(string name, Color value) => m_Colors[Shader.PropertyToID(name)] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(Shader.PropertyToID(name), out var value) ? value : default;
         internal override Object CloneObject() => new Material(this);
@@ -102,7 +96,7 @@ namespace UnityEngine
     public enum ComputeBufferType { Default = 0, Constant = 64 }
     public enum ComputeBufferMode { Immutable, Dynamic }
 
-    public class ComputeBuffer : IDisposable
+    public class ComputeBuffer
     {
         public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default, ComputeBufferMode.Immutable) { }
 
@@ -110,17 +104,14 @@ namespace UnityEngine
         {
             this.count = count;
             this.stride = stride;
-            this.type = type;
         }
 
         public int count { get; }
         public int stride { get; }
-        public ComputeBufferType type { get; }
         /// <summary>A copy of what SetData last set.</summary>
         public Array data { get; private set; }
 
         public void SetData<T>(NativeArray<T> data) where T : struct => this.data = data.ToArray();
-        public void Dispose() => data = null;
         public override string ToString() => $"ComputeBuffer({count}x{stride})";
     }
 }

@@ -22,17 +22,6 @@ Components();
 Splines();
 DriverInCar();
 
-// Adds a component to an inactive object, loads its fields and then wakes it, as a scene load does.
-static T Load<T>(GameObject go, params (string field, object value)[] fields) where T : Component
-{
-    var active = go.activeSelf;
-    go.SetActive(false);
-    var component = go.AddComponent<T>();
-    foreach (var (field, value) in fields) EngineLoop.SetField(component, field, value);
-    go.SetActive(active);
-    return component;
-}
-
 static GameObject Child(string name, GameObject parent, Vector3 localPosition)
 {
     var go = new GameObject(name);
@@ -55,7 +44,7 @@ static void Shadows()
             renderer = go.AddComponent<Renderer>();
             renderer.sharedMaterial = material;
         }
-        Load<ShadowRendererInjection>(go, ("_sample", renderer), ("_shadowPass", pass));
+        EngineLoop.Load<ShadowRendererInjection>(go, ("_sample", renderer), ("_shadowPass", pass));
     }
     EngineLoop.RunFrame(0.02f);
     PrintDraws("first");
@@ -132,8 +121,8 @@ static void Components()
     var house = new GameObject("House");
     foreach (var (name, material) in new[] { ("Wall", red), ("Roof", red), ("Door", blue) })
         Child(name, house, Vector3.zero).AddComponent<Renderer>().sharedMaterial = material;
-    Load<ColorComponent>(house, ("colors", new[] { new Color(1f, 0.5f, 0f), new Color(0.2f, 0.8f, 0.2f) }), ("colorProperty", "_Color"));
-    var emission = Load<EmissionComponent>(new GameObject("Lamp"), ("duration", 2f), ("luminanceMin", 0.2f), ("luminanceMax", 1f), ("property", "_Emission"));
+    EngineLoop.Load<ColorComponent>(house, ("colors", new[] { new Color(1f, 0.5f, 0f), new Color(0.2f, 0.8f, 0.2f) }), ("colorProperty", "_Color"));
+    var emission = EngineLoop.Load<EmissionComponent>(new GameObject("Lamp"), ("duration", 2f), ("luminanceMin", 0.2f), ("luminanceMax", 1f), ("property", "_Emission"));
     var lampRenderer = emission.gameObject.AddComponent<Renderer>();
     var crate = new GameObject("Crate", typeof(Rigidbody));
     crate.AddComponent<RigidbodySleep>();
@@ -263,16 +252,16 @@ static void DriverInCar()
     var car = new GameObject("Car");
     var seat = Child("Seat", car, new Vector3(-0.4f, 0.5f, 0f));
     var wheel = Child("SteeringWheel", car, new Vector3(-0.4f, 1f, 0.5f));
-    Load<DriverSteeringWheel>(wheel, ("m_radius", 0.18f), ("m_offset", 0.02f));
+    EngineLoop.Load<DriverSteeringWheel>(wheel, ("m_radius", 0.18f), ("m_offset", 0.02f));
 
     DriverLeverAnimator Lever(string name, Vector3 position, DriverTargetType type, LeverPatternData pattern)
     {
         var lever = Child(name, car, position);
         var pivot = Child(name + "Pivot", lever, Vector3.zero);
         var grip = Child(name + "Grip", pivot, new Vector3(0, 0.15f, 0));
-        Load<DriverIKTarget>(grip, ("type", type), ("hand", DriverLimbType.Auto));
-        Load<DriverTargetAnimator>(lever, ("target", type));
-        return Load<DriverLeverAnimator>(lever, ("pattern", pattern), ("pivot", pivot.transform), ("angle", 20f));
+        EngineLoop.Load<DriverIKTarget>(grip, ("type", type), ("hand", DriverLimbType.Auto));
+        EngineLoop.Load<DriverTargetAnimator>(lever, ("target", type));
+        return EngineLoop.Load<DriverLeverAnimator>(lever, ("pattern", pattern), ("pivot", pivot.transform), ("angle", 20f));
     }
 
     var shifter = Lever("Shifter", new Vector3(0f, 0.6f, 0.3f), DriverTargetType.Shifter,
@@ -284,12 +273,12 @@ static void DriverInCar()
     var reference = new GameObject("WheelReference");
     var referenceAnimator = reference.AddComponent<Animator>();
     var bone = Child("WheelBone", reference, Vector3.zero);
-    Load<DriverIKTarget>(Child("GripL", bone, new Vector3(-0.18f, 0, 0)), ("type", DriverTargetType.SteeringWheel));
-    Load<DriverIKTarget>(Child("GripR", bone, new Vector3(0.18f, 0, 0)), ("type", DriverTargetType.SteeringWheel));
+    EngineLoop.Load<DriverIKTarget>(Child("GripL", bone, new Vector3(-0.18f, 0, 0)), ("type", DriverTargetType.SteeringWheel));
+    EngineLoop.Load<DriverIKTarget>(Child("GripR", bone, new Vector3(0.18f, 0, 0)), ("type", DriverTargetType.SteeringWheel));
 
     var driver = new GameObject("Driver");
     var animator = driver.AddComponent<Animator>();
-    var controller = Load<DriverAnimController>(driver, ("m_steeringWheelAnimatorReference", referenceAnimator), ("m_steeringWheelReferenceRadius", 0.18f));
+    var controller = EngineLoop.Load<DriverAnimController>(driver, ("m_steeringWheelAnimatorReference", referenceAnimator), ("m_steeringWheelReferenceRadius", 0.18f));
     var wheelAnimator = driver.GetComponentsInChildren<Animator>()[1];
     controller.Setup(car.transform, seat.transform);
     controller.TrySetupSteeringAngle(450, new RuntimeAnimatorController { name = "Driver450" }, new RuntimeAnimatorController { name = "Wheel450" });

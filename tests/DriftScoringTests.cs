@@ -16,7 +16,7 @@ public class DriftScoringTests
         return xds;
     }
 
-    // One 0.1 s step with the car's front point at z, drifting at 10 m/s.
+    // Steps of 0.1 s with the car's front point at each whole z from fromZ up to toZ, drifting at 10 m/s.
     static void Drive(IRaceXDS xds, int fromZ, int toZ, float angle)
     {
         for (var z = fromZ; z < toZ; z++)

@@ -182,14 +182,13 @@ void RaceXDS_Update(RaceXDS *x, float dt)
     /* The drift state follows the sign of the angle; a flip of sign is a transfer. */
     float angle = x->car_drift_angle;
     int sign = angle > DRIFT_ANGLE_THRESHOLD ? 1 : angle < -DRIFT_ANGLE_THRESHOLD ? -1 : 0;
+    int transfer = sign != 0 && sign == -x->last_drift_sign;
     if (sign == 0)
         x->drift_state = DriftNo;
-    else if (sign == -x->last_drift_sign)
+    else if (transfer)
         x->drift_state = sign > 0 ? DriftMinus2PlusTransfer : DriftPlus2MinusTransfer;
     else
         x->drift_state = sign > 0 ? DriftPlusKeep : DriftMinusKeep;
-
-    int transfer = sign != 0 && sign == -x->last_drift_sign;
     if (sign != 0) x->last_drift_sign = sign;
 
     if (sector < 0) return;

@@ -14,7 +14,8 @@ public class ComponentTests
         var red = new Material { name = "Red" };
         var blue = new Material { name = "Blue" };
         var house = new GameObject("House");
-        var renderers = new[] { red, red, blue }.Select(m =>
+        // The last part has no material yet, which the others' tint must not depend on.
+        var renderers = new[] { red, red, blue, null }.Select(m =>
         {
             var renderer = Host.Child("Part", house, Vector3.zero).AddComponent<Renderer>();
             renderer.sharedMaterial = m;
@@ -31,6 +32,7 @@ public class ComponentTests
         Assert.Contains(copies[0].GetColor("_Color"), colors);
         Assert.Equal(copies[0].GetColor("_Color"), copies[2].GetColor("_Color"));
         Assert.Equal(default, red.GetColor("_Color"));
+        Assert.Null(copies[3]);
 
         UnityEngine.Object.Destroy(house);
         Assert.False(copies[0] || copies[2]);

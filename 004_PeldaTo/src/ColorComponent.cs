@@ -39,6 +39,11 @@ public class ColorComponent : MonoBehaviour
         for (int i = 0, n = renderers.Length; i < n; i++)
         {
             Material sharedMaterial = renderers[i].sharedMaterial;
+            // A renderer without a material has nothing to copy and keeps none.
+            if (sharedMaterial == null)
+            {
+                continue;
+            }
             Material material;
             // Renderers that share one material also share one copy.
             if (!s_materialMap.TryGetValue(sharedMaterial, out material))

@@ -195,12 +195,12 @@ static void Splines()
     Console.WriteLine($"004 Bezier open length {spline.length:F3}");
 
     var adaptive = new NativeList<float4>(Allocator.Persistent);
-    spline.Sample(5f, 1f, 5f, adaptive);
+    spline.Sample(1f, 5f, 5f, adaptive);
     Console.WriteLine($"004 Bezier adaptive samples {adaptive.Length}: " + string.Join(" ", Enumerable.Range(0, 4).Select(i => adaptive[i])));
     adaptive.Dispose();
 
     var interval = new NativeList<SplineSample>(Allocator.Persistent);
-    spline.Sample(5f, 1f, 5f, 5f, 20f, interval).Complete();
+    spline.Sample(1f, 5f, 5f, 5f, 20f, interval).Complete();
     Console.WriteLine($"004 Bezier interval 5..20: {interval.Length} samples from {interval[0].position} to {interval[interval.Length - 1].position}, first tangent {interval[0].tangent}");
     interval.Dispose();
 

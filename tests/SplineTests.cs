@@ -75,22 +75,27 @@ public class SplineTests
     [Fact]
     public void AdaptiveSamplesAddPointsWhereTheCurveBends()
     {
-        int Count(SplineData data)
+        // Chords between minDistance 1 and maxDistance 20 are split only where the curve turns by
+        // more than 5 degrees, in the whole curve and in an interval of it.
+        (int whole, int interval) Count(SplineData data)
         {
             var spline = new BezierSplineHandler();
             spline.Setup(data);
             using var samples = new NativeList<float4>(Allocator.Persistent);
-            spline.Sample(5f, 1f, 5f, samples);
+            spline.Sample(1f, 20f, 5f, samples);
+            using var interval = new NativeList<SplineSample>(Allocator.Persistent);
+            spline.Sample(1f, 20f, 5f, 5f, 20f, interval).Complete();
             spline.Dispose();
             for (var i = 1; i < samples.Length; i++) Assert.True(samples[i].w > samples[i - 1].w);
             Assert.Equal(3f, samples[samples.Length - 1].w);
             Near(data.points[3], new float3(samples[samples.Length - 1].x, samples[samples.Length - 1].y, samples[samples.Length - 1].z));
-            return samples.Length;
+            return (samples.Length, interval.Length);
         }
 
-        // Each segment's start and middle, and the end.
-        Assert.Equal(7, Count(Straight()));
-        Assert.True(Count(Curved()) > 7);
+        // Each covered segment's start and middle, and the end.
+        Assert.Equal((7, 7), Count(Straight()));
+        var curved = Count(Curved());
+        Assert.True(curved.whole > 7 && curved.interval > 5, curved.ToString());
     }
 
     [Fact]

@@ -109,16 +109,16 @@ namespace PeldaTo.Splines
 		private void AdaptiveSampling(float3 begin, float3 end, float time, float nextTimeStep, int segmentIndex)
 		{
 			var distanceBetweenSq = math.distancesq(begin, end);
-			// Recursion stops once the two ends are closer than maxDistance. Otherwise the
-			// midpoint is kept and split further when the ends are farther apart than minDistance
+			// Recursion stops once the two ends are closer than minDistance. Otherwise the
+			// midpoint is kept and split further when the ends are farther apart than maxDistance
 			// or the turn at the midpoint exceeds minAngle.
-			if (distanceBetweenSq < m_maxDistanceSq)
+			if (distanceBetweenSq < m_minDistanceSq)
 			{
 				return;
 			}
 
 			var middle = Sample(segmentIndex, time);
-			if (distanceBetweenSq > m_minDistanceSq || math.dot(math.normalize(begin - middle), math.normalize(middle - end)) < m_minCosA)
+			if (distanceBetweenSq > m_maxDistanceSq || math.dot(math.normalize(begin - middle), math.normalize(middle - end)) < m_minCosA)
 			{
 				preSamples.Add(new AdaptivePreSample(middle, segmentIndex, time));
 				AdaptiveSampling(begin, middle, time - nextTimeStep, nextTimeStep * 0.5f, segmentIndex);

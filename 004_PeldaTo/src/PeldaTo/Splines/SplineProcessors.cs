@@ -88,17 +88,17 @@ namespace PeldaTo.Splines
         private void AdaptiveSampling(float3 begin, float3 end, float time, float nextTimeStep, int segmentIndex)
         {
             float distanceSq = math.distancesq(begin, end);
-            // Chords shorter than maxDistance are not split further.
-            if (distanceSq < m_maxDistanceSq)
+            // Chords shorter than minDistance are not split further.
+            if (distanceSq < m_minDistanceSq)
             {
                 return;
             }
             
             float3 middle = Sample(segmentIndex, time);
 
-            // A chord longer than minDistance is always split. A shorter one is split only when
+            // A chord longer than maxDistance is always split. A shorter one is split only when
             // the curve turns more sharply than minAngle at the midpoint.
-            if (distanceSq > m_minDistanceSq)
+            if (distanceSq > m_maxDistanceSq)
             {
                 samples.Add(new float4(middle, segmentIndex + time));
                 AdaptiveSampling(begin, middle, time - nextTimeStep, nextTimeStep * 0.5f, segmentIndex);

@@ -160,5 +160,13 @@ public class SplineTests
         single.Sample(8f, list = new List<float3>());
         single.Sample(8f, empty);
         Assert.Equal((0, 0), (list.Count, empty.Length));
+
+        // Alpha 0 is the uniform form: halfway along a middle segment lies (9 p1 + 9 p2 - p0 - p3) / 16.
+        var uneven = new[] { new float3(0, 0, 0), new float3(1, 0, 0), new float3(10, 0, 5), new float3(11, 0, 4) };
+        var uniform = new CatmullRomSplineHandler();
+        uniform.Initialize(Data(float3.zero, uneven), 0f, 0f);
+        uniform.Sample(1, 0.5f, out float3 middle);
+        Near((9 * uneven[1] + 9 * uneven[2] - uneven[0] - uneven[3]) / 16, middle);
+        uniform.Dispose();
     }
 }

@@ -113,6 +113,7 @@ namespace Unity.Mathematics
         public static float saturate(float v) => clamp(v, 0f, 1f);
         public static float lerp(float a, float b, float t) => a + (b - a) * t;
         public static float sqrt(float v) => MathF.Sqrt(v);
+        public static float pow(float x, float y) => MathF.Pow(x, y);
         public static float rcp(float v) => 1f / v;
         public static float cos(float v) => MathF.Cos(v);
         public static float tan(float v) => MathF.Tan(v);

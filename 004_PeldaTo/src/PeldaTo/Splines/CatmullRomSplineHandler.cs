@@ -45,6 +45,8 @@ namespace PeldaTo.Splines
         numSegments = data.points.Length - 1;
       }
       
+      // Frees the arrays of an earlier call before making new ones.
+      Dispose();
       m_segments = new NativeArray<SplineSegment>(numSegments, Allocator.Persistent);
       m_segmentLenghts = new NativeArray<float>(numSegments, Allocator.Persistent);
       // A one-element array carries the total length back from the job.
@@ -54,6 +56,7 @@ namespace PeldaTo.Splines
       {
         points = UnsafeUtility.AddressOf(ref data.points[0]),
         loop = (byte) (data.loop ? 1 : 0),
+        alpha = alpha,
         tension = tension,
         segments  = m_segments,
         segmentLenghts = m_segmentLenghts,
@@ -128,8 +131,12 @@ namespace PeldaTo.Splines
 
     public void Dispose()
     {
-      m_segments.Dispose();
-      m_segmentLenghts.Dispose();
+      // Nothing is allocated when Initialize returned early.
+      if (m_segments.IsCreated)
+      {
+        m_segments.Dispose();
+        m_segmentLenghts.Dispose();
+      }
     }
   }
 }

@@ -17,6 +17,7 @@ namespace PeldaTo.Splines
 	{
 		[NativeDisableUnsafePtrRestriction] public unsafe void* points;
 		public byte loop;
+		public float alpha;
 		public float tension;
 		[WriteOnly] public NativeArray<SplineSegment> segments;
 		[WriteOnly] public NativeArray<float> segmentLenghts;
@@ -63,11 +64,11 @@ namespace PeldaTo.Splines
 					}
 				}
 
-				// Square roots of the point distances weight the end tangents, which is the
-				// centripetal form of the spline.
-				var dist01 = math.sqrt(math.distance(p0, p1));
-				var dist12 = math.sqrt(math.distance(p1, p2));
-				var dist23 = math.sqrt(math.distance(p2, p3));
+				// The point distances raised to alpha weight the end tangents: 0.5 gives the
+				// centripetal form of the spline, 0 the uniform and 1 the chordal one.
+				var dist01 = math.pow(math.distance(p0, p1), alpha);
+				var dist12 = math.pow(math.distance(p1, p2), alpha);
+				var dist23 = math.pow(math.distance(p2, p3), alpha);
 
 				var m1 = (1f - tension) * (p2 - p1 + dist12 * ((p1 - p0) / dist01 - (p2 - p0) / (dist01 + dist12)));
 				var m2 = (1f - tension) * (p2 - p1 + dist12 * ((p3 - p2) / dist23 - (p3 - p1) / (dist12 + dist23)));

@@ -87,6 +87,9 @@ public class Dxt5CompressionTests
         Assert.Equal((3, 2, 2), (descriptor.width, descriptor.height, descriptor.mipCount));
         var copies = Named(commands, "CopyTexture").Select(c => (c[5], c[6])).ToArray();
         Assert.Equal(new[] { ((object)3, (object)2), (1, 1) }, copies);
+        // The alpha pass covers partial blocks too: 10x6 and then 5x3 pixels.
+        var alpha = Dispatches(commands).Where(d => d.shader == "BC4").Select(d => (d.y, d.z)).ToArray();
+        Assert.Equal(new[] { ((object)3, (object)2), (2, 1) }, alpha);
 
         Assert.Equal(0, Dxt5CompressionHelper.CalculateLowesPossibleGPUMip(new int2(10, 4)));
         Assert.Single(Named(Compress(new Texture2D(10, 4), 0, true), "CopyTexture"));

@@ -113,8 +113,8 @@ public static class Dxt5CompressionHelper
     public static ComputeBuffer AllocateCBuffer()
     {
         // A single-element constant buffer; its contents are set only through the command buffer
-        // in FillCbuffer.
-        return new ComputeBuffer(1, CBufferByteStride, ComputeBufferType.Constant, ComputeBufferMode.Immutable);
+        // in FillCbuffer, once for every mip, so it is dynamic.
+        return new ComputeBuffer(1, CBufferByteStride, ComputeBufferType.Constant, ComputeBufferMode.Dynamic);
     }
 
     private static unsafe void FillCbuffer(
@@ -313,9 +313,9 @@ public static class Dxt5CompressionHelper
         buffer.SetComputeTextureParam(core, 0, ShaderProperties.Source, source, mip);
         buffer.SetComputeIntParam(core, ShaderProperties.UseSNorm, snorm);
         buffer.SetComputeIntParam(core, ShaderProperties.Mip, mip);
-        // Groups are laid out as 1 in x and pixels divided by 4 in y and z, with integer division.
-        // A 64x32 mip dispatches 1x16x8 groups, and a 2-pixel side gives 0.
-        buffer.DispatchCompute(core, 0, 1, pixels.x / AlphaGroupSize, pixels.y / AlphaGroupSize);
+        // Groups are laid out as 1 in x and pixels divided by 4 in y and z, rounded up to cover
+        // partial blocks. A 64x32 mip dispatches 1x16x8 groups, and a 2-pixel side gives 1.
+        buffer.DispatchCompute(core, 0, 1, (pixels.x + AlphaGroupSize - 1) / AlphaGroupSize, (pixels.y + AlphaGroupSize - 1) / AlphaGroupSize);
     }
 
     private static void RunStitch(

@@ -17,12 +17,12 @@ public class DriverTests
         return EngineLoop.Load<DriverLeverAnimator>(lever, ("pattern", pattern), ("pivot", pivot.transform), ("angle", 20f));
     }
 
-    // A car with a steering wheel and a shifter at shifterX, and a driver seated in it.
-    static (Animator driver, DriverAnimController controller, DriverLeverAnimator shifter) SeatDriver(float shifterX)
+    // A car with a steering wheel (unless told otherwise) and a shifter at shifterX, and a driver seated in it.
+    static (Animator driver, DriverAnimController controller, DriverLeverAnimator shifter) SeatDriver(float shifterX, bool wheel = true)
     {
         var car = new GameObject("Car");
         var seat = Host.Child("Seat", car, new Vector3(0, 0.5f, 0));
-        EngineLoop.Load<DriverSteeringWheel>(Host.Child("Wheel", car, new Vector3(0, 1f, 0.5f)), ("m_radius", 0.18f), ("m_offset", 0f));
+        if (wheel) EngineLoop.Load<DriverSteeringWheel>(Host.Child("Wheel", car, new Vector3(0, 1f, 0.5f)), ("m_radius", 0.18f), ("m_offset", 0f));
         var shifter = Lever(car, new Vector3(shifterX, 0.6f, 0.3f), UpDown);
 
         var reference = new GameObject("WheelReference");
@@ -73,6 +73,9 @@ public class DriverTests
         Assert.Equal((0f, 1f), (driver.GetLayerWeight(1), driver.GetLayerWeight(2)));
         (driver, _, _) = SeatDriver(-0.3f);
         Assert.Equal((1f, 0f), (driver.GetLayerWeight(1), driver.GetLayerWeight(2)));
+        // A car without a steering wheel still gets its shifter set up.
+        (driver, _, _) = SeatDriver(-0.3f, wheel: false);
+        Assert.Equal((1f, 0f), (driver.GetLayerWeight(1), driver.GetLayerWeight(2)));
     }
 
     [Fact]
@@ -100,6 +103,13 @@ public class DriverTests
         // Tilted by the pattern's angle toward the gear's point.
         Assert.Equal(MathF.Sin(20f * Mathf.Deg2Rad), Tilt(lever), 4);
         Assert.InRange(halfway, 0.01f, Tilt(lever));
+
+        // Toward a point off to the side as well, the pivot's up axis points at it, raised by the cone height.
+        var side = Lever(new GameObject("Car"), Vector3.zero, new LeverPatternData { points = new[] { new float2(0.1f, 0.1f) } });
+        side.ShiftTo(1, 0.25f);
+        for (var frame = 0; frame < 3; frame++) EngineLoop.RunFrame(0.1f);
+        var height = 0.1f * MathF.Sqrt(2f) / MathF.Tan(20f * Mathf.Deg2Rad);
+        Assert.True((new Vector3(0.1f, height, 0.1f).normalized - side.pivot.up).magnitude < 1e-4f, side.pivot.up.ToString());
     }
 
     [Fact]
@@ -116,5 +126,11 @@ public class DriverTests
         lever.ShiftTo(4, 0.25f);
         EngineLoop.RunFrame(0.1f);
         Assert.True(Tilt(lever) < 0f);
+
+        // ShiftUp steps up from the last request too, once the lever is back in the centre.
+        for (var frame = 0; frame < 6; frame++) EngineLoop.RunFrame(0.1f);
+        lever.ShiftUp();
+        EngineLoop.RunFrame(0.1f);
+        Assert.True(Tilt(lever) > 0f);
     }
 }

@@ -532,15 +532,23 @@ namespace Driver
 
             var steeringWheel = parent.GetComponentInChildren<DriverSteeringWheel>(true);
 
-            var steeringWheelTransform = steeringWheel.transform;
-            var steeringWheelRotation = steeringWheelTransform.localEulerAngles;
-            steeringWheelTransform.localEulerAngles = Vector3.zero;
+            // InitIKTargets works without a wheel, so only a wheel that is there is held straight meanwhile.
+            var steeringWheelTransform = steeringWheel != null ? steeringWheel.transform : null;
+            var steeringWheelRotation = Vector3.zero;
+            if (steeringWheelTransform != null)
+            {
+                steeringWheelRotation = steeringWheelTransform.localEulerAngles;
+                steeringWheelTransform.localEulerAngles = Vector3.zero;
+            }
 
             InitIKTargets(steeringWheel,
             shifterAnimator, shifterTargetL, shifterTargetR, shifterRotationOffset,
             handbrakeAnimator, handbrakeTargetL, handbrakeTargetR, handbrakeRotationOffset);
 
-            steeringWheelTransform.localEulerAngles = steeringWheelRotation;
+            if (steeringWheelTransform != null)
+            {
+                steeringWheelTransform.localEulerAngles = steeringWheelRotation;
+            }
 
             SetHeadRotation(0);
         }

@@ -158,9 +158,9 @@ namespace Driver
                 }
 
                 // Tilts the pivot, relative to its rest rotation, toward the pattern point raised
-                // by the cone height.
+                // by the cone height. The forward axis is kept perpendicular to dir, so up lands on it.
                 var dir = new Vector3(m_position.x, m_coneHeight, m_position.y).normalized;
-                var q = Quaternion.LookRotation(new Vector3(dir.x, -dir.z, dir.y), dir);
+                var q = Quaternion.LookRotation(new Vector3(0, -dir.z, dir.y), dir);
                 pivot.localRotation = m_intialRotation * q;
             }
         }
@@ -170,14 +170,15 @@ namespace Driver
             return m_elapsedTime < m_duration;
         }
 
+        // A sequential lever counts from its last request, as ShiftTo takes requests, not lever gears.
         public void ShiftUp()
         {
-            ShiftTo(m_gear + 1);
+            ShiftTo((pattern.sequential ? m_lastSequentialGear : m_gear) + 1);
         }
 
         public void ShiftDown()
         {
-            ShiftTo(m_gear - 1);
+            ShiftTo((pattern.sequential ? m_lastSequentialGear : m_gear) - 1);
         }
 
         public int ClampGear(int gear)

@@ -23,7 +23,6 @@ public static class Dxt5CompressionHelper
     /// </summary>
     private const int DxtTableCount = 256;
     private const int GroupSize = 8;
-    private const int AlphaGroupSize = 4;
     /// <summary>
     /// The constant buffer holds four uints (quality, mip, blocks.x, blocks.y), which gives a
     /// 16-byte stride.
@@ -313,9 +312,9 @@ public static class Dxt5CompressionHelper
         buffer.SetComputeTextureParam(core, 0, ShaderProperties.Source, source, mip);
         buffer.SetComputeIntParam(core, ShaderProperties.UseSNorm, snorm);
         buffer.SetComputeIntParam(core, ShaderProperties.Mip, mip);
-        // Groups are laid out as 1 in x and pixels divided by 4 in y and z, rounded up to cover
-        // partial blocks. A 64x32 mip dispatches 1x16x8 groups, and a 2-pixel side gives 1.
-        buffer.DispatchCompute(core, 0, 1, (pixels.x + AlphaGroupSize - 1) / AlphaGroupSize, (pixels.y + AlphaGroupSize - 1) / AlphaGroupSize);
+        // Groups are laid out as 1 in x and one per 4x4 block in y and z, partial blocks included.
+        // A 64x32 mip dispatches 1x16x8 groups, and a 2-pixel side gives 1.
+        buffer.DispatchCompute(core, 0, 1, BlockSize(pixels.x), BlockSize(pixels.y));
     }
 
     private static void RunStitch(

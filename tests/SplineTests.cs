@@ -92,7 +92,8 @@ public class SplineTests
             return (samples.Length, interval.Length);
         }
 
-        // Each covered segment's start and middle, and the end.
+        // Each covered segment's start and middle, and the end: the curved interval covers two
+        // segments, so it starts from 5.
         Assert.Equal((7, 7), Count(Straight()));
         var curved = Count(Curved());
         Assert.True(curved.whole > 7 && curved.interval > 5, curved.ToString());

@@ -1,6 +1,6 @@
 /*
  * Replacement for the native RaceXDS drift-scoring library, which is not part of this project and
- * can't be had. It exports the functions that 002_PelvaLixPoints/src/NativeAPI.cs declares, with
+ * can't be had. It exports the functions that src/PelvaLix/Points/NativeAPI.cs declares, with
  * the argument layout its DllImports marshal, and does the plain work their names and fields tell:
  * it finds the current sector along the spawn's front axis, follows the drift angle's sign, counts
  * side changes and adds up each sector's capped score and times.

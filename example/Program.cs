@@ -56,16 +56,16 @@ static void Shadows()
     {
         var cmd = new CommandBuffer();
         CustomShadowPass.InjectShadows(cmd);
-        Console.WriteLine($"001 shadow draws, {when}: {cmd.commands.Count}");
+        Console.WriteLine($"shadow draws, {when}: {cmd.commands.Count}");
         foreach (var draw in cmd.commands)
-            Console.WriteLine($"001   {draw.name} renderer={draw.args[0]} material={draw.args[1]} submesh={draw.args[2]} pass={draw.args[3]}");
+            Console.WriteLine($"shadow   {draw.name} renderer={draw.args[0]} material={draw.args[1]} submesh={draw.args[2]} pass={draw.args[3]}");
     }
 }
 
 static void Drift()
 {
     var xds = new RaceXDS();
-    Console.WriteLine("002 version: " + Marshal.PtrToStringUTF8(NativeAPI.GetXDSVersion()));
+    Console.WriteLine("drift version: " + Marshal.PtrToStringUTF8(NativeAPI.GetXDSVersion()));
     xds.SetCoordSys(Vector3.right, Vector3.forward, Vector3.up);
     xds.SetSpawnPoint(Vector3.zero, Vector3.forward);
     xds.WriteDriftSector(0, new Vector3(-5, 0, 10), new Vector3(5, 0, 10), false, 1.5f, 5f);
@@ -81,19 +81,19 @@ static void Drift()
         xds.Update(0.1f);
     }
     xds.GetOutput(out var output);
-    Console.WriteLine($"002 current sector {xds.GetCurSector()}, state {(eRaceXDS_DriftState)output.drift_state}, scores {output.drift_cur_scores:F2}, sectors {output.num_drift_sectors}, blank {output.drift_cur_sector_blank}, factor {output.drift_cur_sector_scFactor}");
+    Console.WriteLine($"drift current sector {xds.GetCurSector()}, state {(eRaceXDS_DriftState)output.drift_state}, scores {output.drift_cur_scores:F2}, sectors {output.num_drift_sectors}, blank {output.drift_cur_sector_blank}, factor {output.drift_cur_sector_scFactor}");
     for (var i = 0; i < output.num_drift_sectors; i++)
     {
         xds.GetOutputDriftSector(i, out var sector);
-        Console.WriteLine($"002   sector {i}: blank {sector.isblank}, scores {sector.mid_score:F2} of {sector.max_scores}, side changes {sector.sideChangeCount}, scoring time {sector.mid_score_time:F1}s, total time {sector.total_time:F1}s");
+        Console.WriteLine($"drift   sector {i}: blank {sector.isblank}, scores {sector.mid_score:F2} of {sector.max_scores}, side changes {sector.sideChangeCount}, scoring time {sector.mid_score_time:F1}s, total time {sector.total_time:F1}s");
     }
 }
 
 static void Compression()
 {
     var (match5, match6) = Dxt5CompressionHelper.BuildDxtTables();
-    Console.WriteLine("003 Match5Table: " + string.Join(" ", Dxt1Tables.Match5Table.Take(6).Select(e => $"{e.X}/{e.Y}")) + $" ... ({match5.count} x {match5.stride} bytes)");
-    Console.WriteLine("003 Match6Table: " + string.Join(" ", Dxt1Tables.Match6Table.Take(6).Select(e => $"{e.X}/{e.Y}")) + $" ... ({match6.count} x {match6.stride} bytes)");
+    Console.WriteLine("dxt5 Match5Table: " + string.Join(" ", Dxt1Tables.Match5Table.Take(6).Select(e => $"{e.X}/{e.Y}")) + $" ... ({match5.count} x {match5.stride} bytes)");
+    Console.WriteLine("dxt5 Match6Table: " + string.Join(" ", Dxt1Tables.Match6Table.Take(6).Select(e => $"{e.X}/{e.Y}")) + $" ... ({match6.count} x {match6.stride} bytes)");
     var resources = new Dxt5Resources
     {
         Dxt1Compression = new ComputeShader { name = "Dxt1" },
@@ -108,10 +108,10 @@ static void Compression()
     compressor.Compress(cmd, ref resources);
     compressor.Dispose(cmd);
     QualitySettings.masterTextureLimit = 0;
-    Console.WriteLine($"003 Compress 64x64 with masterTextureLimit 1 recorded {cmd.commands.Count} commands; without the parameter bindings:");
+    Console.WriteLine($"dxt5 Compress 64x64 with masterTextureLimit 1 recorded {cmd.commands.Count} commands; without the parameter bindings:");
     foreach (var command in cmd.commands.Where(c => !c.name.StartsWith("SetCompute")))
-        Console.WriteLine("003   " + command);
-    Console.WriteLine($"003 lowest GPU mip: 64x64 -> {Dxt5CompressionHelper.CalculateLowesPossibleGPUMip(new int2(64, 64))}, 10x6 -> {Dxt5CompressionHelper.CalculateLowesPossibleGPUMip(new int2(10, 6))}");
+        Console.WriteLine("dxt5   " + command);
+    Console.WriteLine($"dxt5 lowest GPU mip: 64x64 -> {Dxt5CompressionHelper.CalculateLowesPossibleGPUMip(new int2(64, 64))}, 10x6 -> {Dxt5CompressionHelper.CalculateLowesPossibleGPUMip(new int2(10, 6))}");
 }
 
 static void Components()
@@ -129,40 +129,40 @@ static void Components()
     EngineLoop.RunFrame(0.02f);
     var renderers = house.GetComponentsInChildren<Renderer>();
     foreach (var renderer in renderers.Take(3))
-        Console.WriteLine($"004 ColorComponent: {renderer.name} uses {renderer.sharedMaterial.name} {renderer.sharedMaterial.GetColor("_Color")}");
+        Console.WriteLine($"components ColorComponent: {renderer.name} uses {renderer.sharedMaterial.name} {renderer.sharedMaterial.GetColor("_Color")}");
     var copies = renderers.Take(3).Select(r => r.sharedMaterial).Distinct().ToList();
     var block = new MaterialPropertyBlock();
     lampRenderer.GetPropertyBlock(block);
-    Console.WriteLine($"004 EmissionComponent: _Emission = {block.GetVector("_Emission")}");
-    Console.WriteLine($"004 RigidbodySleep: sleeping {crate.GetComponent<Rigidbody>().IsSleeping()}, component left {crate.GetComponent<RigidbodySleep>() != null}");
+    Console.WriteLine($"components EmissionComponent: _Emission = {block.GetVector("_Emission")}");
+    Console.WriteLine($"components RigidbodySleep: sleeping {crate.GetComponent<Rigidbody>().IsSleeping()}, component left {crate.GetComponent<RigidbodySleep>() != null}");
     UnityEngine.Object.Destroy(house);
-    Console.WriteLine($"004 ColorComponent destroyed: material copies alive {copies.Count(m => m)} of {copies.Count}");
+    Console.WriteLine($"components ColorComponent destroyed: material copies alive {copies.Count(m => m)} of {copies.Count}");
 
     foreach (var text in new[] { "PeldaTo", "Ünïcode" })
         foreach (var encoding in new[] { JenkHashInputEncoding.UTF8, JenkHashInputEncoding.ASCII })
-            Console.WriteLine($"004 JenkHash(\"{text}\", {encoding}) = {new JenkHash(text, encoding).hashHex}");
+            Console.WriteLine($"components JenkHash(\"{text}\", {encoding}) = {new JenkHash(text, encoding).hashHex}");
 
     var list = ListPool<int>.Get();
     list.Add(7);
     ListPool<int>.Release(list);
-    Console.WriteLine($"004 ListPool: same list back {ReferenceEquals(list, ListPool<int>.Get())}, cleared on request {ListPool<int>.Get(true).Count == 0}");
+    Console.WriteLine($"components ListPool: same list back {ReferenceEquals(list, ListPool<int>.Get())}, cleared on request {ListPool<int>.Get(true).Count == 0}");
     ListPool<int>.Release(list);
     ListPool<int>.Release(list);
 
     var numbers = new List<int>(8) { 1, 2, 3 };
     var backing = PeldaTo.NoAllocHelpers.Extract(numbers);
     backing[0] = 42;
-    Console.WriteLine($"004 NoAllocHelpers.Extract: array length {backing.Length}, list[0] after writing the array {numbers[0]}");
+    Console.WriteLine($"components NoAllocHelpers.Extract: array length {backing.Length}, list[0] after writing the array {numbers[0]}");
 
     var root = new GameObject("Root");
     root.transform.position = new Vector3(5, 0, 0);
     var made = UOUtility.Create("Made", root, typeof(DummyObject));
     var copy = UOUtility.Instantiate(made, root.transform);
-    Console.WriteLine($"004 UOUtility: {made.name} at {made.transform.position}, {copy.name} with DummyObject {copy.GetComponent<DummyObject>() != null}, children {root.transform.childCount}");
+    Console.WriteLine($"components UOUtility: {made.name} at {made.transform.position}, {copy.name} with DummyObject {copy.GetComponent<DummyObject>() != null}, children {root.transform.childCount}");
     UOUtility.DestroyChildren(root);
-    Console.WriteLine($"004 UOUtility.DestroyChildren while playing: alive {(bool)made}, children until the frame ends {root.transform.childCount}");
+    Console.WriteLine($"components UOUtility.DestroyChildren while playing: alive {(bool)made}, children until the frame ends {root.transform.childCount}");
     EngineLoop.RunFrame(0.02f);
-    Console.WriteLine($"004 UOUtility.DestroyChildren after the frame: children {root.transform.childCount}");
+    Console.WriteLine($"components UOUtility.DestroyChildren after the frame: children {root.transform.childCount}");
 
     var mesh = new Mesh
     {
@@ -171,12 +171,12 @@ static void Components()
         triangles = new[] { 0, 1, 2 },
     };
     var moved = SourceMesh.Build(mesh).Rotate(Quaternion.Euler(new Vector3(0, 0, 90))).Scale(-2, 1, 1).Translate(1, 0, 0);
-    Console.WriteLine($"004 SourceMesh: vertices {string.Join(" ", moved.vertices.Select(v => v.position))}, triangles {string.Join(",", moved.triangles)}, minX {moved.minX:F2}, length {moved.length:F2}");
+    Console.WriteLine($"components SourceMesh: vertices {string.Join(" ", moved.vertices.Select(v => v.position))}, triangles {string.Join(",", moved.triangles)}, minX {moved.minX:F2}, length {moved.length:F2}");
 
     var authoring = new GameObject("Authoring");
     foreach (var type in new[] { typeof(DummyObject), typeof(SplineCompositionAuthoring), typeof(EditorBehaviourUpdater), typeof(SplineAuthoring), typeof(SplineKitAuthoring), typeof(BendMesh) })
         authoring.AddComponent(type);
-    Console.WriteLine($"004 authoring components added: {authoring.GetComponentsInChildren<MonoBehaviour>().Length}, PlacementData entities {new PlacementData().entities?.Length ?? 0}");
+    Console.WriteLine($"components authoring components added: {authoring.GetComponentsInChildren<MonoBehaviour>().Length}, PlacementData entities {new PlacementData().entities?.Length ?? 0}");
 }
 
 static void Splines()
@@ -192,22 +192,22 @@ static void Splines()
     };
     var spline = new BezierSplineHandler();
     spline.Setup(data);
-    Console.WriteLine($"004 Bezier open length {spline.length:F3}");
+    Console.WriteLine($"splines Bezier open length {spline.length:F3}");
 
     var adaptive = new NativeList<float4>(Allocator.Persistent);
     spline.Sample(1f, 5f, 5f, adaptive);
-    Console.WriteLine($"004 Bezier adaptive samples {adaptive.Length}: " + string.Join(" ", Enumerable.Range(0, 4).Select(i => adaptive[i])));
+    Console.WriteLine($"splines Bezier adaptive samples {adaptive.Length}: " + string.Join(" ", Enumerable.Range(0, 4).Select(i => adaptive[i])));
     adaptive.Dispose();
 
     var interval = new NativeList<SplineSample>(Allocator.Persistent);
     spline.Sample(1f, 5f, 5f, 5f, 20f, interval).Complete();
-    Console.WriteLine($"004 Bezier interval 5..20: {interval.Length} samples from {interval[0].position} to {interval[interval.Length - 1].position}, first tangent {interval[0].tangent}");
+    Console.WriteLine($"splines Bezier interval 5..20: {interval.Length} samples from {interval[0].position} to {interval[interval.Length - 1].position}, first tangent {interval[0].tangent}");
     interval.Dispose();
 
     foreach (var distance in new[] { 5f, 25f })
     {
         spline.Sample(distance, out float3 position);
-        Console.WriteLine($"004 Bezier position at {distance}: {position}");
+        Console.WriteLine($"splines Bezier position at {distance}: {position}");
     }
 
     var distances = new NativeArray<float>(3, Allocator.Persistent);
@@ -217,19 +217,19 @@ static void Splines()
     var normals = new NativeArray<float3>(3, Allocator.Persistent);
     spline.Sample(distances, positions, tangents, normals).Complete();
     for (var i = 0; i < 3; i++)
-        Console.WriteLine($"004 Bezier batch at {distances[i]}: position {positions[i]}, tangent {tangents[i]}, normal {normals[i]}");
+        Console.WriteLine($"splines Bezier batch at {distances[i]}: position {positions[i]}, tangent {tangents[i]}, normal {normals[i]}");
     distances.Dispose(); positions.Dispose(); tangents.Dispose(); normals.Dispose();
 
     var nearest = new NativeArray<FineNearestResult>(1, Allocator.Persistent);
     spline.FindNearest(new float3(15, 0, 6), nearest).Complete();
-    Console.WriteLine($"004 Bezier nearest to (15, 0, 6): segment {nearest[0].segmentIndex} time {nearest[0].segmentTime:F3} distance {nearest[0].distance:F3} position {nearest[0].position}");
+    Console.WriteLine($"splines Bezier nearest to (15, 0, 6): segment {nearest[0].segmentIndex} time {nearest[0].segmentTime:F3} distance {nearest[0].distance:F3} position {nearest[0].position}");
     nearest.Dispose();
     spline.Dispose();
 
     data.loop = true;
     var looped = new BezierSplineHandler();
     looped.Setup(data);
-    Console.WriteLine($"004 Bezier looped length {looped.length:F3}");
+    Console.WriteLine($"splines Bezier looped length {looped.length:F3}");
     looped.Dispose();
 
     data.loop = false;
@@ -239,10 +239,10 @@ static void Splines()
     catmullRom.Sample(8f, list);
     var nativeList = new NativeList<float3>(Allocator.Persistent);
     catmullRom.Sample(8f, nativeList);
-    Console.WriteLine($"004 Catmull-Rom List samples {list.Count}: " + string.Join(" ", list));
-    Console.WriteLine($"004 Catmull-Rom NativeList samples {nativeList.Length}: " + string.Join(" ", Enumerable.Range(0, nativeList.Length).Select(i => nativeList[i])));
+    Console.WriteLine($"splines Catmull-Rom List samples {list.Count}: " + string.Join(" ", list));
+    Console.WriteLine($"splines Catmull-Rom NativeList samples {nativeList.Length}: " + string.Join(" ", Enumerable.Range(0, nativeList.Length).Select(i => nativeList[i])));
     catmullRom.Sample(1, 0.5f, out float3 middle);
-    Console.WriteLine($"004 Catmull-Rom segment 1 at 0.5: {middle}");
+    Console.WriteLine($"splines Catmull-Rom segment 1 at 0.5: {middle}");
     nativeList.Dispose();
     catmullRom.Dispose();
 }
@@ -282,7 +282,7 @@ static void DriverInCar()
     var wheelAnimator = driver.GetComponentsInChildren<Animator>()[1];
     controller.Setup(car.transform, seat.transform);
     controller.TrySetupSteeringAngle(450, new RuntimeAnimatorController { name = "Driver450" }, new RuntimeAnimatorController { name = "Wheel450" });
-    Console.WriteLine($"005 driver seated at {driver.transform.position}, controllers {animator.runtimeAnimatorController} / {wheelAnimator.runtimeAnimatorController}, hand layer weights L {animator.GetLayerWeight(1)} R {animator.GetLayerWeight(2)}");
+    Console.WriteLine($"driver driver seated at {driver.transform.position}, controllers {animator.runtimeAnimatorController} / {wheelAnimator.runtimeAnimatorController}, hand layer weights L {animator.GetLayerWeight(1)} R {animator.GetLayerWeight(2)}");
 
     var rightHandGear = Animator.StringToHash("RightHandGear");
     var layer = 2;
@@ -303,7 +303,7 @@ static void DriverInCar()
         animator.SetFloat(rightHandGear, weight);
         EngineLoop.RunFrame(0.05f);
         if (frame % 3 == 2)
-            Console.WriteLine($"005 frame {frame}: wheel time {wheelAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime:F2}, head time {animator.GetCurrentAnimatorStateInfo(3).normalizedTime:F2}, "
+            Console.WriteLine($"driver frame {frame}: wheel time {wheelAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime:F2}, head time {animator.GetCurrentAnimatorStateInfo(3).normalizedTime:F2}, "
                 + $"shifter angle {LeverAngle(shifter):F1}, handbrake angle {LeverAngle(handbrake):F1}, gear {gear}, "
                 + $"IK L {animator.GetIKPosition(AvatarIKGoal.LeftHand)} R {animator.GetIKPosition(AvatarIKGoal.RightHand)} (weight {animator.GetIKPositionWeight(AvatarIKGoal.RightHand):F2})");
     }

@@ -68,7 +68,7 @@ namespace Driver
         private float m_leftGearWeight;
 
         private float m_headRotationSpeed;
-        private float m_headRotationValue = 0.5f;
+        private float m_headRotationValue = DEFAULT_HEAD_ROTATION;
         private const float DEFAULT_HEAD_ROTATION = 0.5f;
 
         private bool m_gearAnimationStarted;
@@ -393,10 +393,9 @@ namespace Driver
 
                 var localRotation = target.rotation * rotationOffset;
                 Vector3 position = target.position + localRotation * positionOffset;
-                Quaternion rotation = localRotation;
 
                 m_driverAnimator.SetIKPosition(goal, position);
-                m_driverAnimator.SetIKRotation(goal, rotation);
+                m_driverAnimator.SetIKRotation(goal, localRotation);
             }
         }
 

@@ -127,8 +127,7 @@ public static class Dxt5CompressionHelper
         var unsafePointer = NativeArrayUnsafeUtility.GetUnsafePtr(data);
         // Packs the four values in the order the shader's CompressionData reads them. The blocks
         // are cast to uint, so counts must not be negative.
-        var buffeValues = new uint4((uint)quality, (uint)mip, (uint2)blocks);
-        *(uint4*)unsafePointer = buffeValues;
+        *(uint4*)unsafePointer = new uint4((uint)quality, (uint)mip, (uint2)blocks);
 
         // Records the upload into the command buffer rather than writing the buffer immediately.
         buffer.SetComputeBufferData(cbuffer, data, 0, 0, data.Length);

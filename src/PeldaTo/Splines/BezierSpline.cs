@@ -196,7 +196,7 @@ namespace PeldaTo.Splines
       var sampleJob = new AdaptiveIntervalSplineSampler
       {
         preSamples = preSamples.AsDeferredJobArray(),
-        segments = (NativeArray<SplineSegment>) m_segments,
+        segments = m_segments,
         samples = samples.AsDeferredJobArray(),
       };
       inputDeps = sampleJob.Schedule(preSamples, 64, inputDeps);

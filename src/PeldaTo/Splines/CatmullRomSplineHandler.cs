@@ -96,7 +96,7 @@ namespace PeldaTo.Splines
       // give 4 chunks, 5 samples and a step of 2.5, at distances 0, 2.5, 5, 7.5 and 10.
       int numChunks = Mathf.CeilToInt(m_length / step);
       int numSamples = numChunks + 1;
-      step = m_length / (float) numChunks;
+      step = m_length / numChunks;
       
       float t = 0.0f;
       float previousLengthSum = 0.0f;

@@ -117,8 +117,7 @@ namespace PeldaTo.Splines
 				t = t * (mag * mag);
 				if (t < 1)
 				{
-					aToP = a + aToB * t;
-					return aToP;
+					return a + aToB * t;
 				}
 
 				return b;
@@ -134,11 +133,10 @@ namespace PeldaTo.Splines
 			var deltaScale = 1f;
 			var scaleModifier = 0.75f;
 
-			var newt = t;
-			ComputePosition(a, b, c, d, newt, out foundPoint);
+			ComputePosition(a, b, c, d, t, out foundPoint);
 			for (var i = 0; i < iterations; i++)
 			{
-				ComputeTangent(b, c, d, newt, out var tangent);
+				ComputeTangent(b, c, d, t, out var tangent);
 				delta = targetPoint - foundPoint;
 				// This Newton-style step is the parameter change that moves along the tangent to
 				// the target's projection onto it.
@@ -151,8 +149,7 @@ namespace PeldaTo.Splines
 				t = math.clamp(t, 0f, 1f);
 
 				deltaScale = pt > 0f ? pt : -pt; // Recalculate delta based on previous delta
-				newt = t;
-				ComputePosition(a, b, c, d, newt, out foundPoint);
+				ComputePosition(a, b, c, d, t, out foundPoint);
 			}
 
 			delta = targetPoint - foundPoint;

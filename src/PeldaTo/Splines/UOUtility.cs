@@ -54,7 +54,7 @@ namespace PeldaTo.Splines
         {
             // Children are copied into an array first, because DestroyImmediate in edit mode
             // removes them from the hierarchy while the loop is still enumerating it.
-            Transform[] transforms = go.transform.Cast<Transform>().ToList().ToArray();
+            Transform[] transforms = go.transform.Cast<Transform>().ToArray();
             foreach (Transform t in transforms)
                 Destroy(t.gameObject);
         }

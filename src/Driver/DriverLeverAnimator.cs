@@ -46,22 +46,22 @@ namespace Driver
         {
             m_intialRotation = pivot.localRotation;
 
-            var perimeter = float.MinValue;
+            var maxSqrMagnitude = float.MinValue;
 
             for (int i = 0; i< pattern.points.Length; i++)
             { 
                 var point = pattern.points[i];
                 var sqrMagnitude = math.lengthsq(point);
 
-                if (sqrMagnitude > perimeter)
+                if (sqrMagnitude > maxSqrMagnitude)
                 {
-                    perimeter = sqrMagnitude;                    
+                    maxSqrMagnitude = sqrMagnitude;                    
                 }
             }
             
             // The height makes the farthest pattern point tilt the pivot by angle degrees, e.g. a
             // farthest length of 0.5 and an angle of 45 give a height of 0.5.
-            m_coneHeight = math.sqrt(perimeter) / math.tan(math.radians(angle));
+            m_coneHeight = math.sqrt(maxSqrMagnitude) / math.tan(math.radians(angle));
         }
 
         public void ShiftTo(int gear, float duration = 0.25f)
